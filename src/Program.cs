@@ -1,13 +1,74 @@
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Principal;
 using XSOverlayAdminDetection;
 using System.ComponentModel;
+using System.Windows.Forms;
 
 namespace XSOverlayApp
 {
+    static class Program
+    {
+        const string AdminTaskName = "XSOverlay Launcher";
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Logger.ClearLastLog();
+            LaunchFlags flags = LaunchFlags.None;
+            foreach (string arg in args)
+            {
+                if (Enum.TryParse(arg.TrimStart('-'), true, out LaunchFlags flag)) flags |= flag;
+            }
+            Logger.Log("Launch flags: " + flags);
+
+            if ((flags & (LaunchFlags.CreateTasks | LaunchFlags.CleanTasks)) != 0)
+            {
+                if (!AdminDetection.IsRunningAsAdmin())
+                {
+                    Logger.Log("Creating or cleaning tasks needs admin permissions.");
+                    return;
+                }
+                if (flags.HasFlag(LaunchFlags.CreateTasks))
+                {
+                    TaskDefinition task = TaskService.Instance.NewTask();
+                    task.Principal.RunLevel = TaskRunLevel.Highest;
+                    task.Principal.UserId = WindowsIdentity.GetCurrent().Name;
+                    task.Actions.Add(Application.ExecutablePath, "-LaunchedFromTaskWithAdminPermission", Application.StartupPath);
+                    TaskService.Instance.RootFolder.RegisterTaskDefinition(AdminTaskName, task);
+                    Logger.Log("Created the admin task.");
+                }
+                if (flags.HasFlag(LaunchFlags.CleanTasks))
+                {
+                    TaskService.Instance.RootFolder.DeleteTask(AdminTaskName, false);
+                    Logger.Log("Deleted the admin task.");
+                }
+                return;
+            }
+
+            string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).Replace("Roaming", "LocalLow") + "/Elrador/XSOverlay/Launcher/settings.json";
+            XSOSettings settings = File.Exists(settingsPath) ? JsonConvert.DeserializeObject<XSOSettings>(File.ReadAllText(settingsPath)) : new XSOSettings();
+            if (settings.AllowAdminPermissions && !flags.HasFlag(LaunchFlags.LaunchedFromTaskWithAdminPermission))
+            {
+                Task adminTask = TaskService.Instance.GetTask(AdminTaskName);
+                if (adminTask != null)
+                {
+                    Logger.Log("Restarting through the admin task.");
+                    adminTask.Run();
+                    return;
+                }
+                Logger.Log("No admin task is registered; going on without admin permissions.");
+            }
+
+            Logger.Log("Starting XSOverlay.exe");
+            Process.Start(Path.Combine(Application.StartupPath, "XSOverlay.exe"));
+            Application.Run(new XSOApplicationContext());
+        }
+    }
+
     static class Logger
     {
         public static void Log(string logMessage) => LogWrite(logMessage);
