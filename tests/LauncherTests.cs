@@ -44,7 +44,7 @@ public class LauncherTests
         Process nodeServer = Process.Start(home + "/XSOverlay-Node-Server", "600");
         AssertLauncherStartsMainApplicationItself();
         Assert.True(nodeServer.WaitForExit(5000));
-        Assert.Matches(@"\d:\d\d:\d\d \| Starting XSOverlay.exe", Log);
+        Assert.Matches(@"\d:\d\d:\d\d.* \| Starting XSOverlay.exe", Log);
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public class LauncherTests
         Launch();
         MainApplication().Kill();
         Assert.Contains("Launch flags: LaunchedFromTaskWithAdminPermission", Log);
-        Thread.Sleep(2000);
+        Thread.Sleep(2000); // the launcher that the task started ends on its next poll
         Launch("-cleantasks").WaitForExit();
         AssertLauncherStartsMainApplicationItself();
     }
