@@ -89,25 +89,25 @@ namespace XSOverlayApp
             }
         }
 
-        private void KillAllProcessesFromList(Process[] p)
+        private void KillAllProcessesFromList(Process[] processes)
         {
-            if (p.Length > 0)
+            if (processes.Length > 0)
             {
-                for (int i = 0; i < p.Length; i++)
+                for (int i = 0; i < processes.Length; i++)
                 {
-                    CleanupProcess(p[i]);
+                    CleanupProcess(processes[i]);
                 }
 
             }
         }
 
-        private void CleanupProcess(Process p)
+        private void CleanupProcess(Process process)
         {
-            if (p != null)
+            if (process != null)
             {
-                if (!p.HasExited)
+                if (!process.HasExited)
                 {
-                    p.Kill();
+                    process.Kill();
                 }
             }
         }
